@@ -3,7 +3,7 @@ using System.Data.SqlTypes;
 using Microsoft.SqlServer.Server;
 using Dynamics;
 using Dyn = Dynamics;
-using OBDAVIO.SQLSupport;
+using OBDAVIO.SQL;
 
 namespace OBDAVIO.MGP14.Objects
 {
