@@ -174,7 +174,7 @@ namespace OBDAVIO.SQL.GP
                 while (IDataReader.Read())
                 {
                     // Build a GPCompanyDB
-                    GPCompanyDB IGP = new GPCompanyDB(IDataReader["INTERID"].ToString().Trim(), Convert.ToInt16(IDataReader["CMPANYID"]), IDataReader["CMPNYNAM"].ToString());
+                    GPCompanyDB IGP = new GPCompanyDB(IDataReader["INTERID"].ToString().Trim(), Convert.ToInt16(IDataReader["CMPANYID"]), IDataReader["CMPNYNAM"].ToString().Trim());
 
                     // Add to the GPCompanyDatabases collection
                     Retval.Add(IGP);
