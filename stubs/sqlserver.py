@@ -17,7 +17,9 @@ TYPES = {int: b"\x26\x08", float: b"\x6D\x08", str: b"\xE7\x40\x1F" + COLLATION}
 
 
 def connect(database):
-    return sqlite3.connect(os.path.join(FOLDER, database.lower() + ".db"), isolation_level=None)
+    db = sqlite3.connect(os.path.join(FOLDER, database.lower() + ".db"), isolation_level=None)
+    db.execute("pragma automatic_index = off")  # its Bloom filter ignores COLLATE RTRIM in joins
+    return db
 
 
 def run(db, sql, params=()):

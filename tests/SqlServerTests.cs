@@ -62,7 +62,7 @@ namespace OBDAVIO.Tests
                 GPCompanyDatabases Companies = GPCompanyDatabases.RetrieveAllCompanies(Conn);
 
                 Assert.Equal(ConnectionState.Closed, Conn.State);
-                Assert.Equal(new[] { "THREE 3 Contoso Ltd.", "TWO 2 Fabrikam, Inc." }, Enumerable.Range(0, Companies.Count).Select(i => Companies[i].InterCompanyID + " " + Companies[i].CompanyID + " " + Companies[i].CompanyName).OrderBy(s => s));
+                Assert.Equal(new[] { "TWO 2 Fabrikam, Inc." }, Enumerable.Range(0, Companies.Count).Select(i => Companies[i].InterCompanyID + " " + Companies[i].CompanyID + " " + Companies[i].CompanyName));
                 Assert.Equal("TWO", Companies.GetInterIDFromName("Fabrikam, Inc."));
             }
 
