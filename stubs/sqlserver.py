@@ -57,7 +57,6 @@ def value(kind, item):
 def result_set(description, rows):
     """COLMETADATA and ROW tokens; a column takes the type of its first value that is not NULL."""
     kinds = [next((type(row[i]) for row in rows if row[i] is not None), str) for i in range(len(description))]
-    kinds = [kind if kind in TYPES else str for kind in kinds]
     out = b"\x81" + struct.pack("<H", len(kinds))
     for column, kind in zip(description, kinds):
         out += struct.pack("<IH", 0, 1) + TYPES[kind] + b_varchar(column[0])
@@ -90,7 +89,7 @@ def rpc(data):
 
 class Connection(socketserver.StreamRequestHandler):
     def receive(self):
-        kind, data = None, b""
+        data = b""
         while True:
             head = self.rfile.read(8)
             if len(head) < 8:
@@ -110,8 +109,7 @@ class Connection(socketserver.StreamRequestHandler):
         try:
             cursor = run(self.db, sql, params)
             rows = cursor.fetchall()
-            body, status = result_set(cursor.description, rows) if cursor.description else b"", 0x10
-            count = len(rows) if cursor.description else max(cursor.rowcount, 0)
+            body, status, count = result_set(cursor.description, rows), 0x10, len(rows)
         except Exception as error:
             message = str(error)
             body = token(0xAA, struct.pack("<IBBH", 50000, 1, 16, len(message)) + message.encode("utf-16-le")
