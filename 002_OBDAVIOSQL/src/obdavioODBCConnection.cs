@@ -70,48 +70,50 @@ namespace OBDAVIO.SQL
        public static string[] GetODBCDrivers()
        {
            // Get the LOCAL_MACHINE section of the registry databases
-           RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources");
-           // Callers get null, not an empty array, when the key is missing, when it has no values,
-           // or when nothing matches, so they must check for null before using the result.
-           if (Key == null)
+           using (RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources"))
            {
-               // No keyus
-               return null;
-           }
-
-           // Is there anything in there?
-           if (Key.ValueCount == 0)
-           {
-               // No keys are not important 
-               return null;
-           }
-
-           // Get all value names
-           string[] Values = Key.GetValueNames();
-           // ArrayList is used because the number of matches is not known until every value has
-           // been read; it is converted to a typed array on return.
-           System.Collections.ArrayList Names = new System.Collections.ArrayList();
-
-           // Loop through and get them all
-           for (int i = 0; i < Key.ValueCount; i++)
-           {
-               // Get the corresponding name 
-               if (Key.GetValue(Values[i]).ToString().Contains("SQL"))
+               // Callers get null, not an empty array, when the key is missing, when it has no values,
+               // or when nothing matches, so they must check for null before using the result.
+               if (Key == null)
                {
-                       // Only names whose driver description contains "SQL" (case-sensitive) are
-                       // kept; the match is on the value text, but the value name, which is the
-                       // DSN, is what is returned.
-                       Names.Add(Values[i].ToString());
+                   // No keyus
+                   return null;
                }
-           }
 
-           if (Names.Count == 0)
-           {
-               return null;
-           }
+               // Is there anything in there?
+               if (Key.ValueCount == 0)
+               {
+                   // No keys are not important 
+                   return null;
+               }
 
-           // The cast is valid because only strings are ever added to Names.
-           return (string[])Names.ToArray(typeof(string));
+               // Get all value names
+               string[] Values = Key.GetValueNames();
+               // ArrayList is used because the number of matches is not known until every value has
+               // been read; it is converted to a typed array on return.
+               System.Collections.ArrayList Names = new System.Collections.ArrayList();
+
+               // Loop through and get them all
+               for (int i = 0; i < Key.ValueCount; i++)
+               {
+                   // Get the corresponding name 
+                   if (Key.GetValue(Values[i]).ToString().Contains("SQL"))
+                   {
+                           // Only names whose driver description contains "SQL" (case-sensitive) are
+                           // kept; the match is on the value text, but the value name, which is the
+                           // DSN, is what is returned.
+                           Names.Add(Values[i].ToString());
+                   }
+               }
+
+               if (Names.Count == 0)
+               {
+                   return null;
+               }
+
+               // The cast is valid because only strings are ever added to Names.
+               return (string[])Names.ToArray(typeof(string));
+           }
        }
     }
 }
