@@ -65,55 +65,55 @@ namespace OBDAVIO.SQL
 
         /// <summary>
         /// Return a list of the valid ODBC databases. Note that this is only returning those with the expression SQL in the value
-       /// </summary>
-       /// <returns></returns>
-       public static string[] GetODBCDrivers()
-       {
-           // Get the LOCAL_MACHINE section of the registry databases
-           using (RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources"))
-           {
-               // Callers get null, not an empty array, when the key is missing, when it has no values,
-               // or when nothing matches, so they must check for null before using the result.
-               if (Key == null)
-               {
-                   // No keyus
-                   return null;
-               }
+        /// </summary>
+        /// <returns></returns>
+        public static string[] GetODBCDrivers()
+        {
+            // Get the LOCAL_MACHINE section of the registry databases
+            using (RegistryKey Key = Registry.LocalMachine.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources"))
+            {
+                // Callers get null, not an empty array, when the key is missing, when it has no values,
+                // or when nothing matches, so they must check for null before using the result.
+                if (Key == null)
+                {
+                    // No keyus
+                    return null;
+                }
 
-               // Is there anything in there?
-               if (Key.ValueCount == 0)
-               {
-                   // No keys are not important 
-                   return null;
-               }
+                // Is there anything in there?
+                if (Key.ValueCount == 0)
+                {
+                    // No keys are not important 
+                    return null;
+                }
 
-               // Get all value names
-               string[] Values = Key.GetValueNames();
-               // ArrayList is used because the number of matches is not known until every value has
-               // been read; it is converted to a typed array on return.
-               System.Collections.ArrayList Names = new System.Collections.ArrayList();
+                // Get all value names
+                string[] Values = Key.GetValueNames();
+                // ArrayList is used because the number of matches is not known until every value has
+                // been read; it is converted to a typed array on return.
+                System.Collections.ArrayList Names = new System.Collections.ArrayList();
 
-               // Loop through and get them all
-               for (int i = 0; i < Key.ValueCount; i++)
-               {
-                   // Get the corresponding name 
-                   if (Key.GetValue(Values[i]).ToString().Contains("SQL"))
-                   {
-                           // Only names whose driver description contains "SQL" (case-sensitive) are
-                           // kept; the match is on the value text, but the value name, which is the
-                           // DSN, is what is returned.
-                           Names.Add(Values[i].ToString());
-                   }
-               }
+                // Loop through and get them all
+                for (int i = 0; i < Key.ValueCount; i++)
+                {
+                    // Get the corresponding name 
+                    if (Key.GetValue(Values[i]).ToString().Contains("SQL"))
+                    {
+                        // Only names whose driver description contains "SQL" (case-sensitive) are
+                        // kept; the match is on the value text, but the value name, which is the
+                        // DSN, is what is returned.
+                        Names.Add(Values[i]);
+                    }
+                }
 
-               if (Names.Count == 0)
-               {
-                   return null;
-               }
+                if (Names.Count == 0)
+                {
+                    return null;
+                }
 
-               // The cast is valid because only strings are ever added to Names.
-               return (string[])Names.ToArray(typeof(string));
-           }
-       }
+                // The cast is valid because only strings are ever added to Names.
+                return (string[])Names.ToArray(typeof(string));
+            }
+        }
     }
 }
