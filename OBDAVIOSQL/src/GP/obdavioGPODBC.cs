@@ -188,7 +188,7 @@ namespace OBDAVIO.SQL.GP
                     ODBCConnection.Close();
                 }
 
-                // 4.Return it
+                // Return it
                 return Retval;
             }
             catch (Exception ex)
